@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows;
@@ -18,15 +19,13 @@ namespace LevelManager
 	public partial class App : IExternalApplication
 	{
 		/// <summary>
-		/// Set nowhere in the code shown, yet the level deleter command dereferences it to show the
-		/// window, so it must be assigned before that command runs.
+		/// Set by OnStartup; the level deleter command uses it to show the window.
 		/// </summary>
 		public static App thisApp;
 		public static LevelManagerUI window;
 
 		/// <summary>
-		/// Has a private setter and is assigned nowhere in the code shown; addRibbonItems
-		/// dereferences it, so it must be set before the ribbon is built.
+		/// Set by OnStartup before addRibbonItems builds the ribbon with it.
 		/// </summary>
 		public UIControlledApplication CachedUiCntrApp { get; private set; }
 
@@ -44,8 +43,9 @@ namespace LevelManager
 		/// failed to load.</returns>
 		public Result OnStartup(UIControlledApplication application)
 		{
-			// Returns without building the ribbon, so the buttons appear only if addRibbonItems is
-			// called by other code.
+			thisApp = this;
+			CachedUiCntrApp = application;
+			addRibbonItems();
 			return Result.Succeeded;
 		}
 
@@ -65,6 +65,31 @@ namespace LevelManager
 		public Result OnShutdown(UIControlledApplication application)
 		{
 			return Result.Succeeded;
+		}
+	}
+
+	#endregion
+
+	#region Window
+
+	partial class App
+	{
+		/// <summary>
+		/// Shows the window modeless; its OK and Cancel reach RequestHandler through the external
+		/// event, because the document can only be changed in Revit's API context.
+		/// </summary>
+		public void ShowWindow(List<Level> levels)
+		{
+			RequestHandler handler = new RequestHandler();
+			ExternalEvent exEvent = ExternalEvent.Create(handler);
+			window = new LevelManagerUI(exEvent, handler, levels);
+			window.Show();
+		}
+
+		public void CloseWindow()
+		{
+			window.Dispose();
+			window = null;
 		}
 	}
 

@@ -42,9 +42,6 @@ namespace LevelManager
 		private void OperationCanceled()
 		{
 			App.thisApp.CloseWindow();
-			// Thrown inside the external event handler after the window has been closed. No
-			// command catch block is active at this point.
-			throw new OperationCanceledException();
 		}
 
 		private void OperationSuccess()
