@@ -63,7 +63,7 @@ namespace Autodesk.Revit.Creation
 		{
 			GroupType groupType = document.Add(new GroupType());
 			groupType.Name = "Group " + groupType.Id;
-			Group group = document.Add(new Group { GroupType = groupType, Name = groupType.Name });
+			Group group = document.Add(new Group { GroupType = groupType });
 			foreach (ElementId elementId in elementIds)
 			{
 				document.GetElement(elementId).GroupId = group.Id;

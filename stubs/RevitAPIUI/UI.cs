@@ -1,5 +1,5 @@
 // Stand-in for Revit's API (RevitAPIUI.dll), written for this add-in's build, tests and example.
-// Revit's user interface is not rebuilt: the ribbon only records its items, a dialog writes its
+// Revit's user interface is not rebuilt: the ribbon only keeps its tabs, a dialog writes its
 // title and text to the console, and the user's picks are scripted on the selection.
 using System;
 using System.Collections.Generic;
@@ -113,13 +113,10 @@ namespace Autodesk.Revit.UI
 
 	public class RibbonPanel
 	{
-		public RibbonItem AddItem(RibbonItemData itemData) => new PushButton(itemData.Name);
+		public RibbonItem AddItem(RibbonItemData itemData) => new PushButton();
 	}
 
-	public abstract class RibbonItemData
-	{
-		public string Name { get; protected set; }
-	}
+	public abstract class RibbonItemData { }
 
 	public class PushButtonData : RibbonItemData
 	{
@@ -131,6 +128,7 @@ namespace Autodesk.Revit.UI
 			ClassName = className;
 		}
 
+		public string Name { get; }
 		public string Text { get; }
 		public string AssemblyName { get; }
 		public string ClassName { get; }
@@ -138,20 +136,9 @@ namespace Autodesk.Revit.UI
 		public string ToolTip { get; set; }
 	}
 
-	public class RibbonItem
-	{
-		internal RibbonItem(string name)
-		{
-			Name = name;
-		}
+	public class RibbonItem { }
 
-		public string Name { get; }
-	}
-
-	public class PushButton : RibbonItem
-	{
-		internal PushButton(string name) : base(name) { }
-	}
+	public class PushButton : RibbonItem { }
 
 	public enum TaskDialogResult { Ok, Cancel }
 
