@@ -49,6 +49,9 @@ namespace LevelManager
         /// </summary>
         public static void RehostManager()
         {
+            // A run that threw was rolled back, and the entries it left behind are stale.
+            LockedElements.Clear();
+            ModelGroups.Clear();
             using (Transaction transaction1 = new Transaction(DocInfo.Doc, "Level Manager: Deletar nível"))
             {
                 transaction1.Start();
@@ -299,19 +302,20 @@ namespace LevelManager
                 foreach (ElementId elementHostedAtWalls in elementsHostedAtWalls)
                 {
                     var element = DocInfo.Doc.GetElement(elementHostedAtWalls);
+                    bool levelChanged;
 
                     using (var t = new SubTransaction(DocInfo.Doc))
                     {
                         t.Start();
-                        // The level is changed first, and then the free host offset is read and
-                        // shifted by elevationDiff.
-                        FindAndSetLevelParameterLoop(element);
+                        // The level is changed first, and only if it was oldLevel. Then the free
+                        // host offset is read and shifted by elevationDiff.
+                        levelChanged = SetLevelParameterLoop(element);
                         t.Commit();
                     }
 
                     double offsetValue = GetOffsetValue(element, BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM);
 
-                    if (offsetValue != double.MaxValue)
+                    if (levelChanged && offsetValue != double.MaxValue)
                     {
                         SetOffsetParameter(element, BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM, elevationDiff + offsetValue);
                     }
@@ -602,6 +606,8 @@ namespace LevelManager
             Level baseLevel = DocInfo.Doc.GetElement(column.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM).AsElementId()) as Level;
             Level topLevel = DocInfo.Doc.GetElement(column.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM).AsElementId()) as Level;
             double baseToTopOffset = topLevel.Elevation - baseLevel.Elevation;
+            // The base need not be on oldLevel, so its shift is measured from its own level.
+            double baseElevationDiff = baseLevel.Elevation - newLevel.Elevation;
 
             SetLevelParameter(column, BuiltInParameter.FAMILY_BASE_LEVEL_PARAM);
             SetLevelParameter(column, BuiltInParameter.FAMILY_TOP_LEVEL_PARAM);
@@ -611,25 +617,25 @@ namespace LevelManager
             {
                 if (!familyInstance.IsSlantedColumn)
                 {
-                    // The order depends on direction. When elevationDiff is positive, the top
+                    // The order depends on direction. When baseElevationDiff is positive, the top
                     // offset is raised first so the top never drops below the base. When it is
                     // zero or negative, the base moves first.
-                    if (elevationDiff > 0)
+                    if (baseElevationDiff > 0)
                     {
                         // Both ends now reference newLevel, so the top offset absorbs the former
                         // base-to-top span. For example, diff 3.0 plus span 3.0 plus top offset 0
                         // gives 6.0.
                         SetOffsetParameter(column, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM,
-                                                                    elevationDiff + baseToTopOffset + columnTopOffset);
+                                                                    baseElevationDiff + baseToTopOffset + columnTopOffset);
                         SetOffsetParameter(column, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM,
-                                                                    elevationDiff + columnBaseOffset);
+                                                                    baseElevationDiff + columnBaseOffset);
                     }
                     else
                     {
                         SetOffsetParameter(column, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM,
-                                                                    elevationDiff + columnBaseOffset);
+                                                                    baseElevationDiff + columnBaseOffset);
                         SetOffsetParameter(column, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM,
-                                                                    elevationDiff + baseToTopOffset + columnTopOffset);
+                                                                    baseElevationDiff + baseToTopOffset + columnTopOffset);
                     }
                 }
             }
@@ -650,14 +656,17 @@ namespace LevelManager
         {
             double columnBaseOffset = GetOffsetValue(element, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM);
             double columnTopOffset = GetOffsetValue(element, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM);
+            // Both ends move to newLevel, so each offset absorbs its own level's height above it.
+            Level baseLevel = DocInfo.Doc.GetElement(element.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM).AsElementId()) as Level;
+            Level topLevel = DocInfo.Doc.GetElement(element.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM).AsElementId()) as Level;
 
             SetLevelParameter(element, BuiltInParameter.FAMILY_BASE_LEVEL_PARAM);
             SetLevelParameter(element, BuiltInParameter.FAMILY_TOP_LEVEL_PARAM);
 
             if (columnBaseOffset != double.MaxValue && columnTopOffset != double.MaxValue)
             {
-                SetOffsetParameter(element, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, elevationDiff + columnBaseOffset);
-                SetOffsetParameter(element, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, elevationDiff + columnTopOffset);
+                SetOffsetParameter(element, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, baseLevel.Elevation - newLevel.Elevation + columnBaseOffset);
+                SetOffsetParameter(element, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, topLevel.Elevation - newLevel.Elevation + columnTopOffset);
             }
         }
 

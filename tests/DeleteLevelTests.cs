@@ -39,6 +39,9 @@ namespace LevelManager.Tests
 			FamilyInstance column = Add(doc, new FamilyInstance(), BuiltInCategory.OST_StructuralColumns, (BuiltInParameter.SCHEDULE_LEVEL_PARAM, old.Id),
 				(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM, old.Id), (BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, 0.0),
 				(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM, top.Id), (BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, -1.0));
+			FamilyInstance twoLevel = Add(doc, new FamilyInstance(), BuiltInCategory.OST_GenericModel, (BuiltInParameter.SCHEDULE_LEVEL_PARAM, old.Id),
+				(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM, old.Id), (BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, 0.0),
+				(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM, top.Id), (BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, -1.0));
 			FootPrintRoof roofOnLevel = Add(doc, new FootPrintRoof(), BuiltInCategory.OST_Roofs, (BuiltInParameter.ROOF_BASE_LEVEL_PARAM, old.Id),
 				(BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM, 0.0), (BuiltInParameter.ROOF_UPTO_LEVEL_PARAM, top.Id), (BuiltInParameter.ROOF_UPTO_LEVEL_OFFSET_PARAM, 1.0));
 			FootPrintRoof roofCutAtLevel = Add(doc, new FootPrintRoof(), BuiltInCategory.OST_Roofs, (BuiltInParameter.ROOF_BASE_LEVEL_PARAM, ground.Id),
@@ -49,6 +52,8 @@ namespace LevelManager.Tests
 				(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM, 1.0), (BuiltInParameter.HOST_ID_PARAM, "Nível : Pavimento 1"));
 			FamilyInstance onWall = Add(doc, new FamilyInstance { Host = wall }, BuiltInCategory.OST_GenericModel,
 				(BuiltInParameter.FAMILY_LEVEL_PARAM, old.Id), (BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM, 2.0));
+			FamilyInstance onWallAbove = Add(doc, new FamilyInstance { Host = wall }, BuiltInCategory.OST_GenericModel,
+				(BuiltInParameter.FAMILY_LEVEL_PARAM, top.Id), (BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM, 2.0));
 			FamilyInstance sink = Add(doc, new FamilyInstance(), BuiltInCategory.OST_GenericModel,
 				(BuiltInParameter.FAMILY_LEVEL_PARAM, old.Id), (BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM, 0.5));
 			// Its level cannot be changed, and it goes with the level it is hosted by.
@@ -72,6 +77,9 @@ namespace LevelManager.Tests
 			Assert.Equal(10.0, Value(column, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM));
 			Assert.Equal(ground.Id, Id(column, BuiltInParameter.FAMILY_TOP_LEVEL_PARAM));
 			Assert.Equal(19.0, Value(column, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM));
+			// A two-level family's top stays where it was, at the level above.
+			Assert.Equal(10.0, Value(twoLevel, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM));
+			Assert.Equal(19.0, Value(twoLevel, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM));
 			Assert.Equal(ground.Id, Id(roofOnLevel, BuiltInParameter.ROOF_BASE_LEVEL_PARAM));
 			Assert.Equal(10.0, Value(roofOnLevel, BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM));
 			Assert.Equal(ground.Id, Id(roofOnLevel, BuiltInParameter.ROOF_UPTO_LEVEL_PARAM));
@@ -85,6 +93,9 @@ namespace LevelManager.Tests
 			Assert.Equal(11.0, Value(window, BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM));
 			Assert.Equal(ground.Id, Id(onWall, BuiltInParameter.FAMILY_LEVEL_PARAM));
 			Assert.Equal(12.0, Value(onWall, BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM));
+			// One on the wall that belongs to another level stays as it was.
+			Assert.Equal(top.Id, Id(onWallAbove, BuiltInParameter.FAMILY_LEVEL_PARAM));
+			Assert.Equal(2.0, Value(onWallAbove, BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM));
 			Assert.Equal(ground.Id, Id(sink, BuiltInParameter.FAMILY_LEVEL_PARAM));
 			Assert.Equal(10.5, Value(sink, BuiltInParameter.INSTANCE_FREE_HOST_OFFSET_PARAM));
 			Assert.Null(doc.GetElement(locked.Id));
