@@ -52,14 +52,14 @@ namespace LevelManager
             // A run that threw was rolled back, and the entries it left behind are stale.
             LockedElements.Clear();
             ModelGroups.Clear();
-            using (Transaction transaction1 = new Transaction(DocInfo.Doc, "Level Manager: Deletar nível"))
+            using (Transaction transaction = new Transaction(DocInfo.Doc, "Level Manager: Deletar nível"))
             {
-                transaction1.Start();
-                FailureHandlingOptions failureHandlingOptions = transaction1.GetFailureHandlingOptions();
+                transaction.Start();
+                FailureHandlingOptions failureHandlingOptions = transaction.GetFailureHandlingOptions();
                 // Group edits raise warnings during ungroup and regroup. EditGroupWarning handles
                 // them here so the transaction can commit.
                 failureHandlingOptions.SetFailuresPreprocessor(new EditGroupWarning());
-                transaction1.SetFailureHandlingOptions(failureHandlingOptions);
+                transaction.SetFailureHandlingOptions(failureHandlingOptions);
 
                 List<ElementId> hostedElements = GetElementsHostedAtLevel(oldLevel, true);
                 // This must run before RehostElements. It removes wall-hosted instances from
@@ -75,7 +75,7 @@ namespace LevelManager
                 RehostLockedElements();
                 // Groups are rebuilt last, after every member has been moved to newLevel.
                 RegroupElements();
-                transaction1.Commit();
+                transaction.Commit();
             }
         }
 
@@ -521,17 +521,17 @@ namespace LevelManager
         private static void RehostWall(Element wall)
         {
             // 1. Clear the top constraint (changing the wall level can otherwise delete walls indirectly)
-            Parameter hosted_elem_param = wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE);
+            Parameter topLevelParam = wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE);
             // The top constraint is cleared before the base changes. Changing the wall level with
             // a top constraint still set can delete walls indirectly.
-            if (hosted_elem_param.AsElementId() != null && !hosted_elem_param.IsReadOnly)
-                hosted_elem_param.Set(ElementId.InvalidElementId);
+            if (topLevelParam.AsElementId() != null && !topLevelParam.IsReadOnly)
+                topLevelParam.Set(ElementId.InvalidElementId);
 
             // 2. Set the base constraint to the new level and adjust the base offset
-            double top_offset = GetOffsetValue(wall, BuiltInParameter.WALL_BASE_OFFSET);
+            double baseOffset = GetOffsetValue(wall, BuiltInParameter.WALL_BASE_OFFSET);
             SetLevelParameter(wall, BuiltInParameter.WALL_BASE_CONSTRAINT);
-            if (top_offset != double.MaxValue)
-                SetOffsetParameter(wall, BuiltInParameter.WALL_BASE_OFFSET, elevationDiff + top_offset);
+            if (baseOffset != double.MaxValue)
+                SetOffsetParameter(wall, BuiltInParameter.WALL_BASE_OFFSET, elevationDiff + baseOffset);
         }
 
         private static void RehostDependentLevel(Element element)
@@ -544,15 +544,15 @@ namespace LevelManager
         private static void RehostStairOrRamp(Element element)
         {
             // 1. Clear the top level (changing the level can otherwise delete elements indirectly)
-            Parameter hosted_elem_param = element.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM);
-            if (hosted_elem_param.AsElementId() != null && !hosted_elem_param.IsReadOnly)
-                hosted_elem_param.Set(ElementId.InvalidElementId);
+            Parameter topLevelParam = element.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM);
+            if (topLevelParam.AsElementId() != null && !topLevelParam.IsReadOnly)
+                topLevelParam.Set(ElementId.InvalidElementId);
 
             // 2. Set the base level to the new level and adjust the base offset
-            double top_offset = GetOffsetValue(element, BuiltInParameter.STAIRS_BASE_OFFSET);
+            double baseOffset = GetOffsetValue(element, BuiltInParameter.STAIRS_BASE_OFFSET);
             SetLevelParameter(element, BuiltInParameter.STAIRS_BASE_LEVEL_PARAM);
-            if (top_offset != double.MaxValue)
-                SetOffsetParameter(element, BuiltInParameter.STAIRS_BASE_OFFSET, elevationDiff + top_offset);
+            if (baseOffset != double.MaxValue)
+                SetOffsetParameter(element, BuiltInParameter.STAIRS_BASE_OFFSET, elevationDiff + baseOffset);
         }
 
         private static void RehostRailing(Element element)
@@ -654,8 +654,8 @@ namespace LevelManager
 
         private static void RehostTwoLevelBasedFamily(Element element)
         {
-            double columnBaseOffset = GetOffsetValue(element, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM);
-            double columnTopOffset = GetOffsetValue(element, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM);
+            double baseOffset = GetOffsetValue(element, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM);
+            double topOffset = GetOffsetValue(element, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM);
             // Both ends move to newLevel, so each offset absorbs its own level's height above it.
             Level baseLevel = DocInfo.Doc.GetElement(element.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM).AsElementId()) as Level;
             Level topLevel = DocInfo.Doc.GetElement(element.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM).AsElementId()) as Level;
@@ -663,10 +663,10 @@ namespace LevelManager
             SetLevelParameter(element, BuiltInParameter.FAMILY_BASE_LEVEL_PARAM);
             SetLevelParameter(element, BuiltInParameter.FAMILY_TOP_LEVEL_PARAM);
 
-            if (columnBaseOffset != double.MaxValue && columnTopOffset != double.MaxValue)
+            if (baseOffset != double.MaxValue && topOffset != double.MaxValue)
             {
-                SetOffsetParameter(element, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, baseLevel.Elevation - newLevel.Elevation + columnBaseOffset);
-                SetOffsetParameter(element, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, topLevel.Elevation - newLevel.Elevation + columnTopOffset);
+                SetOffsetParameter(element, BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, baseLevel.Elevation - newLevel.Elevation + baseOffset);
+                SetOffsetParameter(element, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, topLevel.Elevation - newLevel.Elevation + topOffset);
             }
         }
 
@@ -717,10 +717,10 @@ namespace LevelManager
 
         private static bool IsTwoLevelBased(Element element)
         {
-            Parameter lp1 = element.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM);
-            Parameter lp2 = element.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM);
+            Parameter baseLevelParam = element.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM);
+            Parameter topLevelParam = element.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM);
 
-            return lp1 != null && lp2 != null;
+            return baseLevelParam != null && topLevelParam != null;
         }
 
         private static bool SetLevelParameterLoop(Element element)
