@@ -33,7 +33,7 @@ namespace LevelManager
 			levelList = levels;
 
 			CreateUIDeletedLevel(LevelHostManager.oldLevel);
-			CreateRadionButtons(levelList);
+			CreateRadioButtons(levelList);
 		}
 
 		#region UI Methods
@@ -49,13 +49,13 @@ namespace LevelManager
 			numOfElementsText.Text = "Elementos: " + numElements.ToString();
 		}
 
-		private void CreateRadionButtons(List<Level> levels)
+		private void CreateRadioButtons(List<Level> levels)
 		{
 			foreach (var item in levels)
 			{
 				// The first level in the list, which is the lowest remaining one, starts checked,
 				// so OK always has a valid target.
-				string levelName = CreateUILevelName(item); ;
+				string levelName = CreateUILevelName(item);
 				bool isChecked = false;
 				if (levels.IndexOf(item) == 0)
 				{
@@ -97,23 +97,23 @@ namespace LevelManager
 		/// mixed-case name keeps 23 characters plus "...". Names with no letters count as all
 		/// upper.
 		/// </summary>
-		private string ReduceUILevelName(string tempName)
+		private string ReduceUILevelName(string levelName)
 		{
 			string shortenedLevelName;
 			int cutLength = 27;
 
-			if (IsAllUpper(tempName))
+			if (IsAllUpper(levelName))
 			{
 				cutLength = 24;
 			}
 
-			if (tempName.Length > cutLength)
+			if (levelName.Length > cutLength)
 			{
-				shortenedLevelName = tempName.Substring(0, cutLength - 4) + "...";
+				shortenedLevelName = levelName.Substring(0, cutLength - 4) + "...";
 			}
 			else
 			{
-				shortenedLevelName = tempName;
+				shortenedLevelName = levelName;
 			}
 			return shortenedLevelName;
 		}
@@ -189,7 +189,7 @@ namespace LevelManager
 		}
 
 		/// <summary>
-		/// // Dispose method to clean up resources
+		/// Dispose method to clean up resources
 		/// </summary>
 		public void Dispose()
 		{
