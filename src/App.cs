@@ -117,7 +117,7 @@ namespace LevelManager
 				LargeImage = ImageToBitmapImage(ImgRes.LevelDeleterIcon),
 				ToolTip = "Deleta nível selecionado e rehosteia elementos com host no nível deletado."
 			};
-			PushButton pushButton = panel.AddItem(levelDeleterButtonData) as PushButton;
+			panel.AddItem(levelDeleterButtonData);
 			#endregion
 			
 			#region Select Hosted Elements
@@ -127,7 +127,7 @@ namespace LevelManager
 				LargeImage = ImageToBitmapImage(ImgRes.SelectHostedElementsIcon),
 				ToolTip = "Seleciona os elementos hosteados no nível selecionado."
 			};
-			pushButton = panel.AddItem(selectHostedElementsButtonData) as PushButton;
+			panel.AddItem(selectHostedElementsButtonData);
 			#endregion
 		}
 		

@@ -113,7 +113,7 @@ namespace Autodesk.Revit.UI
 
 	public class RibbonPanel
 	{
-		public RibbonItem AddItem(RibbonItemData itemData) => new PushButton();
+		public RibbonItem AddItem(RibbonItemData itemData) => new RibbonItem();
 	}
 
 	public abstract class RibbonItemData { }
@@ -137,8 +137,6 @@ namespace Autodesk.Revit.UI
 	}
 
 	public class RibbonItem { }
-
-	public class PushButton : RibbonItem { }
 
 	public enum TaskDialogResult { Ok, Cancel }
 
